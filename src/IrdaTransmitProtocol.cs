@@ -69,10 +69,11 @@ namespace Jaltelio.Common.Hardware.Interfaces.Protocols.TransmitProtocol
                 : $"{ident} DecodeDataForLogicalLayer Cordonel->PC({BitConverter.ToString(irdaRecord.ToArray())})");
 
             UInt16 calculatedCrc;
-            // This reads indexes up to 3 before checking the count, so a record shorter than 4
-            // bytes throws instead of returning empty. The header passes if it equals the wakeup
-            // header outright, or if its masked bits (0xC7) equal it.
-            if ((irdaRecord.Count < IrdaProtocolFrameLength + irdaRecord[IrdaPayLoadLengthIndex]) ||
+            // A record shorter than the six framing bytes is rejected before any index is read.
+            // The header passes if it equals the wakeup header outright, or if its masked bits
+            // (0xC7) equal it.
+            if ((irdaRecord.Count < IrdaProtocolFrameLength) ||
+                (irdaRecord.Count < IrdaProtocolFrameLength + irdaRecord[IrdaPayLoadLengthIndex]) ||
                 (IrdaSyncByte != irdaRecord[IrdaSyncByteIndex]) ||
                 (((irdaRecord[IrdaHeaderIndex] & IrdaReceiveHeaderMask) != IrdaWakeupHeader) &&
                  (irdaRecord[IrdaHeaderIndex] != IrdaWakeupHeader)) ||

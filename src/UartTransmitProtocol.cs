@@ -76,9 +76,9 @@ namespace Jaltelio.Common.Hardware.Interfaces.Protocols.TransmitProtocol
             bool hideDataInLog = false)
         {
             // The length byte excludes the sync byte, hence the +1. For example, length 10 needs
-            // at least 11 bytes. Index 1 is read before any size check, so a one-byte record
-            // throws.
-            if ((uartRecord.Count < (uartRecord[UartLengthIndex] +
+            // at least 11 bytes. A record shorter than the minimum frame is rejected first.
+            if ((uartRecord.Count < UartProtocolFrameLength) ||
+                (uartRecord.Count < (uartRecord[UartLengthIndex] +
                                      UartSyncByteLength)) || (UartSyncByte != uartRecord[UartSyncByteIndex]))
             {
                 var ex = new ApplicationException(

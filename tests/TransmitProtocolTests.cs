@@ -84,6 +84,7 @@ namespace Jaltelio.Common.Hardware.Interfaces.Protocols.TransmitProtocol.Tests
         [InlineData("irda", "9B-61-03-03-AA-BB-CC-E0-1E")] // CRC
         [InlineData("uart", "4B-09-00-10-00-E4-8C-01-02-03")] // sync byte
         [InlineData("uart", "5B-09-00-10-00-E4-8C-01-02")] // shorter than its length byte
+        [InlineData("uart", "5B-05-00-10-00-E4")] // shorter than the minimum frame
         [InlineData("uart", "5B-09-00-10-00-E4-8D-01-02-03")] // CRC
         public void RejectsABadReplyAndLogsAnError(string link, string reply)
         {
