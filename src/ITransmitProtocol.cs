@@ -58,6 +58,6 @@ namespace Jaltelio.Common.Hardware.Interfaces.Protocols.TransmitProtocol
         /// <param name="ident">Logging prefix. Stands for identifier</param>
         /// <param name="rawData">Buffer coming from the PC</param>
         /// <returns>List of bytes for the logical layer</returns>
-        List<byte> DecodeDataForLogicLayer(string ident, List<byte> rawData, bool hideDateInLog = false);
+        List<byte> DecodeDataForLogicLayer(string ident, List<byte> rawData, bool hideDataInLog = false);
     }
 }
