@@ -56,9 +56,7 @@ namespace Jaltelio.Common.Hardware.Interfaces.Protocols.TransmitProtocol
 
         public override TransmitPortSettings GetTransmitPortSettings()
         {
-            // IrdaCommand (2) goes in the length-index slot. It equals IrdaPayLoadLengthIndex,
-            // which is where the payload length byte sits.
-            return new TransmitPortSettings(IrdaSyncByte, IrdaCommand, ProtAddLength, _responseTimeoutMs,
+            return new TransmitPortSettings(IrdaSyncByte, IrdaPayLoadLengthIndex, ProtAddLength, _responseTimeoutMs,
                 BaudRate, _receiveBufferFlushThreshold);
         }
 
@@ -107,7 +105,7 @@ namespace Jaltelio.Common.Hardware.Interfaces.Protocols.TransmitProtocol
 
             // This strips four leading bytes and the two CRC bytes. For a 10-byte record it yields
             // 4 payload bytes.
-            decodedIrdaRecord.AddRange(irdaRecord.GetRange(IrdaPayLoadIndex, irdaRecord.Count - 6));
+            decodedIrdaRecord.AddRange(irdaRecord.GetRange(IrdaPayLoadIndex, irdaRecord.Count - IrdaProtocolFrameLength));
 
             return decodedIrdaRecord;
         }

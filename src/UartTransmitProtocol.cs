@@ -91,7 +91,7 @@ namespace Jaltelio.Common.Hardware.Interfaces.Protocols.TransmitProtocol
             // SpecificCrcCalc supplies in place of the CRC field, then the payload.
             UInt16 crcCalculated = CrcCalc(uartRecord.GetRange(UartLengthIndex, UartHeaderLength), uartRecord.GetRange(UartPayloadIndex, uartRecord.Count - UartPayloadIndex));
            
-            UInt16 crcInPacket = (UInt16)((uartRecord[6] << 8) + uartRecord[5]);
+            UInt16 crcInPacket = (UInt16)((uartRecord[UartCrcIndex + 1] << 8) + uartRecord[UartCrcIndex]);
             if (crcInPacket != crcCalculated)
             {
                 var ex = new ApplicationException(
