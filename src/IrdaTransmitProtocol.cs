@@ -66,7 +66,6 @@ namespace Jaltelio.Common.Hardware.Interfaces.Protocols.TransmitProtocol
                 ? $"{ident} DecodeDataForLogicalLayer Cordonel->PC(*****)"
                 : $"{ident} DecodeDataForLogicalLayer Cordonel->PC({BitConverter.ToString(irdaRecord.ToArray())})");
 
-            UInt16 calculatedCrc;
             // A record shorter than the six framing bytes is rejected before any index is read.
             // The header passes if it equals the wakeup header outright, or if its masked bits
             // (0xC7) equal it.
@@ -88,11 +87,10 @@ namespace Jaltelio.Common.Hardware.Interfaces.Protocols.TransmitProtocol
             UInt16 packetCrc =
                 (UInt16) ((irdaRecord[irdaRecord.Count - 1] << 8) + irdaRecord[irdaRecord.Count - 2]);
 
-            List<byte> subList = new List<byte>();
             // The CRC covers everything from the header up to, but not including, the CRC, so the
             // sync byte is excluded. The count minus 3 drops the sync byte and both CRC bytes.
-            subList.AddRange(irdaRecord.GetRange(IrdaHeaderIndex, irdaRecord.Count - 3));
-            calculatedCrc = Crc16Ccitt.CalculateReversedLsb8408(subList.ToArray());
+            UInt16 calculatedCrc =
+                Crc16Ccitt.CalculateReversedLsb8408(irdaRecord.GetRange(IrdaHeaderIndex, irdaRecord.Count - 3).ToArray());
             if (packetCrc != calculatedCrc)
             {
                 var ex = new ApplicationException(
@@ -101,13 +99,9 @@ namespace Jaltelio.Common.Hardware.Interfaces.Protocols.TransmitProtocol
                 return new List<byte>();
             }
 
-            var decodedIrdaRecord = new List<byte>();
-
             // This strips four leading bytes and the two CRC bytes. For a 10-byte record it yields
             // 4 payload bytes.
-            decodedIrdaRecord.AddRange(irdaRecord.GetRange(IrdaPayLoadIndex, irdaRecord.Count - IrdaProtocolFrameLength));
-
-            return decodedIrdaRecord;
+            return irdaRecord.GetRange(IrdaPayLoadIndex, irdaRecord.Count - IrdaProtocolFrameLength);
         }
 
         public override List<byte> DecodeDataForPhysicalLayer(string ident, byte requestProtocolCommand,

@@ -125,8 +125,7 @@ namespace Jaltelio.Common.Hardware.Interfaces.Protocols.TransmitProtocol
             // the frame.
             subList.AddRange(SpecificCrcCalc());
             subList.AddRange(payload);
-            var ret = Crc16Ccitt.CalculateMsb1021(subList.ToArray());
-            return ret;
+            return Crc16Ccitt.CalculateMsb1021(subList.ToArray());
         }
 
         public override List<byte> DecodeDataForPhysicalLayer(string ident, byte requestProtocolCommand,
