@@ -16,7 +16,7 @@ namespace Jaltelio.Common.Hardware.Interfaces.Protocols.TransmitProtocol
     public abstract class BaseTransmitProtocol : ITransmitProtocol
     {
         /// <summary>
-        /// A constructor to set the NLogThe message logger
+        /// A constructor to set the NLog message logger
         /// </summary>
         /// <param name="port"></param>
         protected BaseTransmitProtocol(string port)
